@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum Side { Right, Bottom, Left, Up, NotDefined }
+
+public enum BlockType { Right = 1, Straight = 2, Left = 3 }
+
+public enum Cell { Empty, Wall, Passage, Reserved }
+
 [Serializable]
 public struct Int2
 {

@@ -1,6 +1,12 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+public enum SpawnType { Undefined, Enemy, Boss, Trap, Deco, Loot }
+
+public enum SpawnScale { Small, Medium, Large }
+
+public enum AmbientType { Default }
+
 public class SpawnObject : MonoBehaviour
 {
 

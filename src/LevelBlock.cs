@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class LevelBlock : MonoBehaviour
+{
+    public void Create()
+    {
+        foreach (SpawnPoint point in GetComponentsInChildren<SpawnPoint>())
+        {
+            point.Spawn();
+        }
+    }
+}

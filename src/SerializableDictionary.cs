@@ -1,0 +1,5 @@
+using System;
+using System.Collections.Generic;
+
+[Serializable]
+public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue> { }
