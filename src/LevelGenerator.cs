@@ -161,9 +161,9 @@ public class LevelGenerator : Singleton<LevelGenerator>
     {
         for (int i = arr.Length - 1; i > 0; i--)
         {
-            // The upper bound of the integer Range is exclusive, so r never equals i and an
-            // element never stays in place.
-            int r = UnityEngine.Random.Range(0, i);
+            // The upper bound of the integer Range is exclusive, so i + 1 lets an element stay in
+            // place.
+            int r = UnityEngine.Random.Range(0, i + 1);
             T tmp = arr[i];
             arr[i] = arr[r];
             arr[r] = tmp;
@@ -251,10 +251,9 @@ public class LevelGenerator : Singleton<LevelGenerator>
             }
         }
 
-        int tempLog = (int)Mathf.Sqrt(dimGrid);
-        // Validate takes the integer square root of dimGrid as the exponent, so only 4 and 16
-        // survive unchanged; 32 gives sqrt 5, 2^5 = 32 passes, while 64 gives 8 and becomes 256.
-        // The value is forced to that power.
+        int tempLog = (int)Mathf.Log(dimGrid, 2);
+        // The exponent is the integer base-2 logarithm of dimGrid, so a power of two passes
+        // unchanged and any other value is forced down to the power below it.
         int tempPow = (int)Mathf.Pow(2, tempLog);
 
         if (dimGrid != tempPow)

@@ -48,9 +48,9 @@ public class RandomLevel
     public RandomLevel(int dim)
     {
         this.dim = dim;
-        // The recursion depth is the integer square root of dim minus one; dim 16 gives depth 3,
+        // The recursion depth is the base-2 logarithm of dim minus one; dim 16 gives depth 3,
         // an 8x8 top cell grid.
-        lvl = (int)Mathf.Sqrt(dim) - 1;
+        lvl = (int)Mathf.Log(dim, 2) - 1;
         // The grid has one extra row and column so that cell borders at both ends of every line
         // can be indexed.
         levelGrid = new Cell[dim + 1, dim + 1];
