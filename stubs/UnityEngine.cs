@@ -186,12 +186,11 @@ namespace UnityEngine
             newParent?.children.Add(this);
             position = worldPosition;
             rotation = worldRotation;
-            gameObject.Wake();
         }
 
         public IEnumerator GetEnumerator()
         {
-            return children.ToList().GetEnumerator();
+            return children.GetEnumerator();
         }
     }
 

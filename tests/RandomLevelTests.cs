@@ -27,27 +27,25 @@ public class RandomLevelTests
 
     static Side Exit(Block block) => (Side)((4 + (int)block.dir - (int)block.type) % 4);
 
-    static bool Inside(Block block, Side side, int cells)
+    static (int x, int y) Next(Block block, Side side)
     {
-        int x = block.x + (side == Side.Right ? 1 : side == Side.Left ? -1 : 0);
-        int y = block.y + (side == Side.Bottom ? 1 : side == Side.Up ? -1 : 0);
-        return x >= 0 && x < cells && y >= 0 && y < cells;
+        return (block.x + (side == Side.Right ? 1 : side == Side.Left ? -1 : 0), block.y + (side == Side.Bottom ? 1 : side == Side.Up ? -1 : 0));
     }
+
+    static bool Inside((int x, int y) cell, int cells) => cell.x >= 0 && cell.x < cells && cell.y >= 0 && cell.y < cells;
 
     // Each block is entered through the side the one before left by, and the path runs from edge to edge.
     static void AssertPath(Block[] path, int cells)
     {
         Assert.NotEmpty(path);
         Assert.Equal(path.Length, path.Select(block => (block.x, block.y)).Distinct().Count());
-        Assert.False(Inside(path[0], path[0].dir, cells));
+        Assert.False(Inside(Next(path[0], path[0].dir), cells));
         for (int i = 0; i + 1 < path.Length; i++)
         {
-            Side exit = Exit(path[i]);
-            Assert.Equal(path[i].x + (exit == Side.Right ? 1 : exit == Side.Left ? -1 : 0), path[i + 1].x);
-            Assert.Equal(path[i].y + (exit == Side.Bottom ? 1 : exit == Side.Up ? -1 : 0), path[i + 1].y);
-            Assert.Equal((Side)(((int)exit + 2) % 4), path[i + 1].dir);
+            Assert.Equal(Next(path[i], Exit(path[i])), (path[i + 1].x, path[i + 1].y));
+            Assert.Equal((Side)(((int)Exit(path[i]) + 2) % 4), path[i + 1].dir);
         }
-        Assert.False(Inside(path[^1], Exit(path[^1]), cells));
+        Assert.False(Inside(Next(path[^1], Exit(path[^1])), cells));
     }
 
     [Fact]
