@@ -270,6 +270,14 @@ public class LevelGenerator : Singleton<LevelGenerator>
                 return false;
             }
 
+            // The level is clamped to one below the exponent so the subdivided cells keep a size
+            // of at least two grid units.
+            if (tempLog <= level)
+            {
+                Debug.LogWarning("Recursion Level was to high!");
+                level = tempLog - 1;
+            }
+
             // Offsets are cell indices along one side of the grid at the chosen recursion level,
             // so they must lie in [0, 2^level).
             int maxOffset = (int)Mathf.Pow(2, level);
@@ -277,14 +285,6 @@ public class LevelGenerator : Singleton<LevelGenerator>
             {
                 Debug.LogError("Wrong values for Offset Start or Offset Stop!");
                 return false;
-            }
-
-            // The level is clamped to one below the exponent so the subdivided cells keep a size
-            // of at least two grid units.
-            if (tempLog <= level)
-            {
-                Debug.LogWarning("Recursion Level was to high!");
-                level = tempLog - 1;
             }
         }
 

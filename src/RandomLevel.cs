@@ -423,8 +423,8 @@ public class RandomLevel
 
 
         // The level starts from the side opposite startSide, meaning the path enters through the
-        // reserved start edge.
-        return GenerateLevel((Side)(((int)startSide + 2) % 4));
+        // reserved start edge; with no start side the entrance is left to chance.
+        return GenerateLevel(startSide == Side.NotDefined ? startSide : (Side)(((int)startSide + 2) % 4));
     }
 
     public Block[] GenerateLevel(Side startSide = Side.NotDefined)

@@ -79,6 +79,9 @@ public class LevelGeneratorTests
 
         generator.level = 9;
         generator.dimGrid = 64;
+        generator.offsetStop = 40;
+        Assert.False(generator.Validate());
+        generator.offsetStop = 0;
         Assert.DoesNotContain("power of two", RandomLevelTests.Logged(() => Assert.True(generator.Validate())));
         Assert.Equal(64, generator.dimGrid);
         Assert.Equal(5, generator.level);
