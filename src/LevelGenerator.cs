@@ -120,7 +120,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
     {
         // With difficulty 3 this gives a goal average of 5.5, an obstacle weight of 1/3 and an
         // upgrade steepness of about 3.33; difficulty 0 would divide by zero.
-        goalAvgWeight = 1f + 3f + (float)difficultyLevel * 0.5f;
+        goalAvgWeight = 1f + 3f + difficultyLevel * 0.5f;
         obstacleBalanceWeight = 1f / difficultyLevel;
         upgradeSteepness = 10f / difficultyLevel;
         // With the defaults (10 blocks, rate 1) difficulty 3 allows 13 blocks; the cast truncates
@@ -136,7 +136,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
         {
             // Difficulty must be set before generation because maxBlocks is only computed by
             // RefreshBalancingValues.
-            SetDifficultyLevel((int)GameManager.Stage);
+            SetDifficultyLevel(GameManager.Stage);
 
             GenerateLevel();
         }
@@ -486,7 +486,7 @@ public class LevelGenerator : Singleton<LevelGenerator>
         }
 
         // With no children count is zero and the centre becomes NaN.
-        sum /= (float)count;
+        sum /= count;
 
         return sum;
     }
