@@ -318,65 +318,65 @@ public class LevelGenerator : Singleton<LevelGenerator>
         }
     }
 
-    void InstantiateBlocks(Block[] block)
+    void InstantiateBlocks(Block[] blocks)
     {
         var pos = new Vector3(0, 0, 0);
         // The path is cut to maxBlocks; the last placed block always becomes a stop block even if
         // the path continued.
-        int amountOfBlocks = Mathf.Min(block.Length, maxBlocks);
+        int amountOfBlocks = Mathf.Min(blocks.Length, maxBlocks);
         countBlocks = 0;
         obstacleCounter = 0;
 
         while (countBlocks < amountOfBlocks)
         {
-            var e = block[countBlocks];
+            var curBlock = blocks[countBlocks];
             GameObject go = null;
             int i;
             if (countBlocks == 0)
             {
                 // The first block's own position becomes the reference, so it lands at the origin
                 // and the rest are placed relative to it.
-                pos = new Vector3((dimGrid - e.x) * gameObject.transform.localScale.x - gameObject.transform.position.x, gameObject.transform.position.y, e.y * gameObject.transform.localScale.z - gameObject.transform.position.z);
+                pos = new Vector3((dimGrid - curBlock.x) * gameObject.transform.localScale.x - gameObject.transform.position.x, gameObject.transform.position.y, curBlock.y * gameObject.transform.localScale.z - gameObject.transform.position.z);
             }
 
-            var newPos = new Vector3((dimGrid - e.x) * gameObject.transform.localScale.x - pos.x, pos.y, e.y * gameObject.transform.localScale.z - pos.z);
+            var newPos = new Vector3((dimGrid - curBlock.x) * gameObject.transform.localScale.x - pos.x, pos.y, curBlock.y * gameObject.transform.localScale.z - pos.z);
 
             // A start block has no turn, so a turn in the first cell is folded into its facing
             // direction instead.
             if (countBlocks == 0)
             {
-                if (e.type == BlockType.Left)
+                if (curBlock.type == BlockType.Left)
                 {
-                    e.dir--;
+                    curBlock.dir--;
                 }
-                else if (e.type == BlockType.Right)
+                else if (curBlock.type == BlockType.Right)
                 {
-                    e.dir++;
+                    curBlock.dir++;
                 }
 
                 i = UnityEngine.Random.Range(0, startPrefab.Length);
-                go = Instantiate(startPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)e.dir, 0)));
+                go = Instantiate(startPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)curBlock.dir, 0)));
             }
             else if (countBlocks == amountOfBlocks - 1)
             {
                 i = UnityEngine.Random.Range(0, stopPrefab.Length);
-                go = Instantiate(stopPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)e.dir, 0)));
+                go = Instantiate(stopPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)curBlock.dir, 0)));
             }
             else
             {
-                switch (e.type)
+                switch (curBlock.type)
                 {
                     case BlockType.Left:
                         i = UnityEngine.Random.Range(0, leftPrefab.Length);
-                        go = Instantiate(leftPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)e.dir, 0)));
+                        go = Instantiate(leftPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)curBlock.dir, 0)));
                         break;
                     case BlockType.Right:
                         i = UnityEngine.Random.Range(0, rightPrefab.Length);
-                        go = Instantiate(rightPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)e.dir, 0)));
+                        go = Instantiate(rightPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)curBlock.dir, 0)));
                         break;
                     case BlockType.Straight:
                         i = UnityEngine.Random.Range(0, straightPrefab.Length);
-                        go = Instantiate(straightPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)e.dir, 0)));
+                        go = Instantiate(straightPrefab[i].gameObject, newPos, Quaternion.Euler(new Vector3(0, 90 * (int)curBlock.dir, 0)));
                         break;
                 }
 
@@ -406,8 +406,8 @@ public class LevelGenerator : Singleton<LevelGenerator>
         SpawnObject.SetSpawnWeight(spawnWeight);
 
 
-        var levelGenerator = new RandomLevel(dimGrid);
-        Block[] block;
+        var randomLevel = new RandomLevel(dimGrid);
+        Block[] blocks;
 
         if (randomStartAndStop)
         {
@@ -416,19 +416,19 @@ public class LevelGenerator : Singleton<LevelGenerator>
                 var start = (Side)UnityEngine.Random.Range(0, 4);
                 // Side values are taken modulo 4 with +2 giving the opposite side, so start and
                 // stop face each other.
-                block = levelGenerator.GenerateLevelWithStartEnd(0, 0, start, (Side)(((int)start + 2) % 4), 0);
+                blocks = randomLevel.GenerateLevelWithStartEnd(0, 0, start, (Side)(((int)start + 2) % 4), 0);
             }
             else
             {
-                block = levelGenerator.GenerateLevel(Side.NotDefined);
+                blocks = randomLevel.GenerateLevel(Side.NotDefined);
             }
         }
         else
         {
-            block = levelGenerator.GenerateLevelWithStartEnd(offsetStart, offsetStop, startSide, stopSide, level);
+            blocks = randomLevel.GenerateLevelWithStartEnd(offsetStart, offsetStop, startSide, stopSide, level);
         }
 
-        InstantiateBlocks(block);
+        InstantiateBlocks(blocks);
 
         GridGraph gridGraph = AstarPath.active.astarData.gridGraph;
 

@@ -110,7 +110,7 @@ public class RandomLevel
         Debug.Log(s);
     }
 
-    private void FillGridLine(IntLine line, Cell v)
+    private void FillGridLine(IntLine line, Cell value)
     {
         int i = line.start.y;
         // Do-while loops always touch at least one cell, so a line whose start equals its stop
@@ -123,7 +123,7 @@ public class RandomLevel
                 // Existing walls are never overwritten, so a later passage or reservation cannot
                 // open a closed edge.
                 if (levelGrid[j, i] != Cell.Wall)
-                    levelGrid[j, i] = v;
+                    levelGrid[j, i] = value;
                 j++;
             } while (j < line.stop.x);
             i++;
@@ -371,10 +371,10 @@ public class RandomLevel
     {
         Direction dir = GenerateWalls(coord, lvl, entranceDir);
         lvl++;
-        Int2 l = SubdividePassages(coord, dir.in_dir, lvl);
-        Int2 r = SubdividePassages(coord, dir.out_dir, lvl);
+        Int2 inCoord = SubdividePassages(coord, dir.in_dir, lvl);
+        Int2 outCoord = SubdividePassages(coord, dir.out_dir, lvl);
 
-        Int2 cur = l;
+        Int2 cur = inCoord;
         Side curEnt = entranceDir;
 
         // A parent has four children, so at most four steps walk the path from the entrance child
@@ -383,14 +383,14 @@ public class RandomLevel
         {
             curEnt = GenerateWalls(cur, lvl, curEnt).out_dir;
 
-            if (cur.x == r.x && cur.y == r.y)
+            if (cur.x == outCoord.x && cur.y == outCoord.y)
             {
                 break;
             }
             cur = GetNextCoord(cur, curEnt);
         }
         entranceDir = dir.out_dir;
-        return l;
+        return inCoord;
     }
 
     private void PresetLevelGrid(int offset, Side side, int lvl)
@@ -464,11 +464,11 @@ public class RandomLevel
         return InterpretLevelGrid(startPos.Value, curEnt);
     }
 
-    private int TransformBlockType_Side(int v, int v2)
+    private int TransformBlockType_Side(int entrance, int exitOrType)
     {
         // Gives the turn as a side difference modulo 4; the +4 keeps it non-negative, so the block
         // type and the next exit side share the same number.
-        return (4 + v - v2) % 4;
+        return (4 + entrance - exitOrType) % 4;
     }
 
     private BlockType GetBlockType(Int2 coord, Side startDir, int lvl)
